@@ -90,7 +90,7 @@ public class Generator : MonoBehaviour
         }
 
         // create obstacles
-        int obstaclePerFloor = Random.Range(this.minObstaclePerFloor, this.maxObstaclePerFloor);
+        int obstaclePerFloor = Random.Range(this.minObstaclePerFloor, this.maxObstaclePerFloor + 1);
         for (int i = 0; i < obstaclePerFloor; ++i)
         {
             // Each obstacle is placed 5 to 10 units past the previous one, so gaps never fall
@@ -104,7 +104,7 @@ public class Generator : MonoBehaviour
         }
 
         // create trees
-        int treePerFloor = Random.Range(this.minTreePerFloor, this.maxTreePerFloor);
+        int treePerFloor = Random.Range(this.minTreePerFloor, this.maxTreePerFloor + 1);
         for (int i = 0; i < treePerFloor; ++i)
         {
             GameObject tree = this.allTrees[Random.Range(0, this.allTrees.Length)];
@@ -118,7 +118,7 @@ public class Generator : MonoBehaviour
         }
 
         // create clouds
-        int cloudPerFloor = Random.Range(this.minCloudPerFloor, this.maxCloudPerFloor);
+        int cloudPerFloor = Random.Range(this.minCloudPerFloor, this.maxCloudPerFloor + 1);
         for (int i = 0; i < cloudPerFloor; ++i)
         {
             float x = this.lastCloudX + Random.Range(this.minCloudDistance, this.maxCloudDistance);

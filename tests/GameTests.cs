@@ -154,9 +154,9 @@ public class GameTests
         Host.Step();
         Assert.Equal(40f, this.Children("floor").Single().transform.position.x);
         GameObject[] clouds = this.Children().Where(o => o.GetComponent<Cloud>() != null).ToArray();
-        AssertRow(this.Children("obstacle"), 7, 7, 5f, 10f, -4.26f, -3.93f);
-        AssertRow(this.Children("Untagged").Except(clouds).ToArray(), 10, 11, 2f, 9f, -3.5f, -2.5f);
-        AssertRow(clouds, 10, 13, 2f, 10f, -2.4f, 0.25f);
+        AssertRow(this.Children("obstacle"), 7, 8, 5f, 10f, -4.26f, -3.93f);
+        AssertRow(this.Children("Untagged").Except(clouds).ToArray(), 10, 12, 2f, 9f, -3.5f, -2.5f);
+        AssertRow(clouds, 10, 14, 2f, 10f, -2.4f, 0.25f);
         Assert.All(clouds, o => Assert.InRange(o.transform.localScale.x, 0.05f, 0.2f));
 
         // The next tile comes once the runner is within 10 of the newest tile's x.
@@ -166,7 +166,7 @@ public class GameTests
         this.player.transform.position = new Vector3(30f, 50f);
         Host.Step();
         Assert.Equal(80f, this.Children("floor").Max(o => o.transform.position.x));
-        Assert.Equal(14, this.Children("obstacle").Length);
+        Assert.InRange(this.Children("obstacle").Length, 14, 16);
 
         // Past 70, a tile at 120 is added and the children more than 20 behind the runner are gone
         // (clouds drift a little after the clear).
