@@ -76,7 +76,7 @@ public class Generator : MonoBehaviour
 
         // clone floor(x = 0)
         GameObject newFloor = Instantiate(this.floor, new Vector3(this.floorX, this.floorY),
-                                        Quaternion.identity) as GameObject;
+                                        Quaternion.identity);
         newFloor.transform.SetParent(this.transform);
 
         // edge case, last tile contains nothing
@@ -98,7 +98,7 @@ public class Generator : MonoBehaviour
             float gap = this.lastObstacleX + Random.Range(this.minObstacleDistance, this.maxObstacleDistance); 
             float y = Random.Range(this.minObstacleY, this.maxObstacleY);
             GameObject tmpObstacle = Instantiate(this.obstacle, new Vector3(gap, y),
-                                                  Quaternion.identity) as GameObject;
+                                                  Quaternion.identity);
             tmpObstacle.transform.SetParent(this.transform);
             this.lastObstacleX = tmpObstacle.transform.position.x;
         }
@@ -112,7 +112,7 @@ public class Generator : MonoBehaviour
             // Each tree keeps the y of its prefab, so every tree variant sits at its own authored
             // height.
             float y = tree.transform.position.y;
-            GameObject tmpTree = Instantiate(tree, new Vector3(x, y), Quaternion.identity) as GameObject;
+            GameObject tmpTree = Instantiate(tree, new Vector3(x, y), Quaternion.identity);
             tmpTree.transform.SetParent(this.transform);
             this.lastTreeX = tmpTree.transform.position.x;
         }
@@ -123,7 +123,7 @@ public class Generator : MonoBehaviour
         {
             float x = this.lastCloudX + Random.Range(this.minCloudDistance, this.maxCloudDistance);
             float y = Random.Range(this.minCloudY, this.maxCloudY);
-            GameObject tmpCloud = Instantiate(this.cloud, new Vector3(x, y), Quaternion.identity) as GameObject;
+            GameObject tmpCloud = Instantiate(this.cloud, new Vector3(x, y), Quaternion.identity);
             tmpCloud.transform.SetParent(this.transform);
             float cloudScale = Random.Range(this.minCloudScale, this.maxCloudScale);
             tmpCloud.transform.localScale = new Vector3(cloudScale, cloudScale, cloudScale);

@@ -151,7 +151,7 @@ public class PlayerScript : MonoBehaviour
         
         // update texts
         this.finalScoreText.GetComponent<Text>().text = "Score: " + (int)this.score;
-        this.bestScoreText.GetComponent<Text>().text = "Best: " + (int)this.bestScore;
+        this.bestScoreText.GetComponent<Text>().text = "Best: " + this.bestScore;
         
         this.gameOverText.GetComponent<Text>().enabled = true;
         this.finalScoreText.GetComponent<Text>().enabled = true;
