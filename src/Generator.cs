@@ -95,9 +95,9 @@ public class Generator : MonoBehaviour
         {
             // Each obstacle is placed 5 to 10 units past the previous one, so gaps never fall
             // below minObstacleDistance. A run can spill past the tile edge.
-            float gap = this.lastObstacleX + Random.Range(this.minObstacleDistance, this.maxObstacleDistance); 
+            float x = this.lastObstacleX + Random.Range(this.minObstacleDistance, this.maxObstacleDistance); 
             float y = Random.Range(this.minObstacleY, this.maxObstacleY);
-            GameObject tmpObstacle = Instantiate(this.obstacle, new Vector3(gap, y),
+            GameObject tmpObstacle = Instantiate(this.obstacle, new Vector3(x, y),
                                                   Quaternion.identity);
             tmpObstacle.transform.SetParent(this.transform);
             this.lastObstacleX = tmpObstacle.transform.position.x;
